@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
+using RestoreLordTroops.mcm;
 using MCM.Abstractions.Base.Global;
 using MCM.Common;
 using TaleWorlds.CampaignSystem;
@@ -95,6 +96,18 @@ namespace RestoreLordTroops.Example
         {
             foreach (var behavior in Starter.Behaviors)
                 behavior.SyncData(dataStore);
+        }
+
+        // Saves the behaviours' data, clears the counters as a new session would, then loads the save.
+        public DataStore SaveAndLoad()
+        {
+            var store = new DataStore {IsSaving = true};
+            Sync(store);
+            RestoreLordSettings.KillCount.Clear();
+            RestoreLordSettings.KilledCount.Clear();
+            store.IsSaving = false;
+            Sync(store);
+            return store;
         }
     }
 }

@@ -62,11 +62,6 @@ Console.WriteLine("Soldier's survival chance: " +
                   models.PartyHealingModel.GetSurvivalChance(world.PlayerParty.Party, world.Soldier, DamageTypes.Cut, false));
 Console.WriteLine($"Companion's AI level at skill 150: {new AgentStatCalculateModel().CalculateAILevel(companion, 150)}");
 
-var store = new DataStore {IsSaving = true};
-world.Sync(store);
-RestoreLordSettings.KillCount.Clear();
-RestoreLordSettings.KilledCount.Clear();
-store.IsSaving = false;
-world.Sync(store);
+world.SaveAndLoad();
 Console.WriteLine($"Saved and loaded: kills {RestoreLordSettings.KillCount.GetValue(world.Player.StringId)}, " +
                   $"companion fell {RestoreLordSettings.KilledCount.GetValue(world.Companion.StringId)} time(s)");

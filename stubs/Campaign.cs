@@ -100,7 +100,7 @@ namespace TaleWorlds.CampaignSystem
         {
             _menuOptions.Add(new GameMenuOption
             {
-                MenuId = menuId, OptionId = optionId, Text = new TextObject(optionText), OnCondition = condition,
+                MenuId = menuId, Text = new TextObject(optionText), OnCondition = condition,
                 OnConsequence = consequence
             });
         }
@@ -414,7 +414,6 @@ namespace TaleWorlds.CampaignSystem.GameMenus
     {
         public enum LeaveType
         {
-            Default,
             Trade
         }
 
@@ -423,7 +422,6 @@ namespace TaleWorlds.CampaignSystem.GameMenus
         public delegate void OnConsequenceDelegate(MenuCallbackArgs args);
 
         public string MenuId;
-        public string OptionId;
         public TextObject Text;
         public OnConditionDelegate OnCondition;
         public OnConsequenceDelegate OnConsequence;

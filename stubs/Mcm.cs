@@ -59,13 +59,11 @@ namespace MCM.Abstractions.FluentBuilder
     public class BaseSettingsBuilder
     {
         public string Id { get; private set; }
-        public string DisplayName { get; private set; }
         public List<SettingsPropertyGroupBuilder> Groups { get; } = new List<SettingsPropertyGroupBuilder>();
 
-        public static BaseSettingsBuilder Create(string id, string displayName) =>
-            new BaseSettingsBuilder {Id = id, DisplayName = displayName};
+        public static BaseSettingsBuilder Create(string id, string displayName) => new BaseSettingsBuilder {Id = id};
 
-        // Settings are not written to a file here, so the file's format and folders are not kept.
+        // The menu here writes no settings file.
         public BaseSettingsBuilder SetFormat(string format) => this;
 
         public BaseSettingsBuilder SetFolderName(string folderName) => this;
@@ -102,21 +100,12 @@ namespace MCM.Abstractions.FluentBuilder
     {
         public string Id { get; set; }
         public string Name { get; set; }
-        public string HintText { get; private set; }
-        public int Order { get; private set; }
         public IRef Ref { get; set; }
 
-        public SettingsPropertyBuilder SetHintText(string hintText)
-        {
-            HintText = hintText;
-            return this;
-        }
+        // The menu here shows each property's name and value only, in the order added.
+        public SettingsPropertyBuilder SetHintText(string hintText) => this;
 
-        public SettingsPropertyBuilder SetOrder(int order)
-        {
-            Order = order;
-            return this;
-        }
+        public SettingsPropertyBuilder SetOrder(int order) => this;
     }
 }
 

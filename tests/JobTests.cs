@@ -79,12 +79,7 @@ namespace RestoreLordTroops.Tests
             Mod.Release(world.Lord);
             RestoreLordSettings.KillCount["main_hero"] = 7;
             RestoreLordSettings.KilledCount["companion"] = 2;
-            var store = new DataStore {IsSaving = true};
-            world.Sync(store);
-            RestoreLordSettings.KillCount.Clear();
-            RestoreLordSettings.KilledCount.Clear();
-            store.IsSaving = false;
-            world.Sync(store);
+            var store = world.SaveAndLoad();
             Assert.Equal(7, RestoreLordSettings.KillCount["main_hero"]);
             Assert.Equal(2, RestoreLordSettings.KilledCount["companion"]);
             Dictionary<string, bool> released = null;

@@ -57,11 +57,13 @@ namespace RestoreLordTroops.Tests
             var neverReleased = Party(world, "never_released", world.LordClan, 5);
             var atShare = Party(world, "at_share", world.LordClan, 20);
             Mod.Release(atShare.Owner);
+            world.Player.Culture = world.Lord.Culture;
+            world.PlayerParty.Party.MemberRoster[world.Soldier] = 5;
             Mod.Release(world.Player);
             CampaignEvents.DailyTickEvent.Invoke();
             Assert.Equal(5, neverReleased.Party.NumberOfAllMembers);
             Assert.Equal(20, atShare.Party.NumberOfAllMembers);
-            Assert.Equal(20, world.PlayerParty.Party.NumberOfAllMembers);
+            Assert.Equal(5, world.PlayerParty.Party.NumberOfAllMembers);
             Mod.Release(world.Lord);
             Campaign.Current.TimeControlMode = CampaignTimeControlMode.Stop;
             CampaignEvents.DailyTickEvent.Invoke();
@@ -87,8 +89,7 @@ namespace RestoreLordTroops.Tests
             var world = Mod.Start(0);
             var mission = world.StartMission();
             var companion = new Agent {Character = world.Companion.CharacterObject};
-            var enemy = new Agent {Character = world.Soldier, Side = 1};
-            World.RemoveAgent(mission, enemy, null);
+            World.RemoveAgent(mission, companion, null);
             World.RemoveAgent(mission, new Agent {Character = world.Soldier}, companion);
             World.RemoveAgent(mission, new Agent {Character = world.Soldier, Side = 1, IsHuman = false}, companion);
             World.RemoveAgent(mission, new Agent {Character = world.Lord.CharacterObject, Side = 1},
