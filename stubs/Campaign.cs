@@ -100,8 +100,7 @@ namespace TaleWorlds.CampaignSystem
         {
             _menuOptions.Add(new GameMenuOption
             {
-                MenuId = menuId, Text = new TextObject(optionText), OnCondition = condition,
-                OnConsequence = consequence
+                MenuId = menuId, Text = new TextObject(optionText), OnCondition = condition, OnConsequence = consequence
             });
         }
 
