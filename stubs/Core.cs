@@ -86,9 +86,7 @@ namespace TaleWorlds.Core
 
     public enum DamageTypes
     {
-        Cut,
-        Pierce,
-        Blunt
+        Cut
     }
 
     public class BasicCharacterObject

@@ -72,7 +72,7 @@ namespace MCM.Abstractions.FluentBuilder
 
         public BaseSettingsBuilder CreateGroup(string name, Action<SettingsPropertyGroupBuilder> builder)
         {
-            var group = new SettingsPropertyGroupBuilder {Name = name};
+            var group = new SettingsPropertyGroupBuilder();
             builder(group);
             Groups.Add(group);
             return this;
@@ -83,13 +83,12 @@ namespace MCM.Abstractions.FluentBuilder
 
     public class SettingsPropertyGroupBuilder
     {
-        public string Name { get; set; }
         public List<SettingsPropertyBuilder> Properties { get; } = new List<SettingsPropertyBuilder>();
 
         public SettingsPropertyGroupBuilder AddDropdown(string id, string name, int selectedIndex, IRef @ref,
             Action<SettingsPropertyBuilder> builder)
         {
-            var property = new SettingsPropertyBuilder {Id = id, Name = name, Ref = @ref};
+            var property = new SettingsPropertyBuilder {Name = name, Ref = @ref};
             builder(property);
             Properties.Add(property);
             return this;
@@ -98,7 +97,6 @@ namespace MCM.Abstractions.FluentBuilder
 
     public class SettingsPropertyBuilder
     {
-        public string Id { get; set; }
         public string Name { get; set; }
         public IRef Ref { get; set; }
 
