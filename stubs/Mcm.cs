@@ -44,7 +44,7 @@ namespace MCM.Common
 
     public class Dropdown<T> : List<T>
     {
-        public int SelectedIndex { get; set; }
+        public int SelectedIndex { get; }
         public T SelectedValue => this[SelectedIndex];
 
         public Dropdown(IEnumerable<T> values, int selectedIndex) : base(values)
