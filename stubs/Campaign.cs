@@ -375,8 +375,7 @@ namespace TaleWorlds.CampaignSystem.Roster
 
         public void Clear() => _elements.Clear();
 
-        // A copy is enumerated, so elements can be removed while the loop runs.
-        public IEnumerator<ItemRosterElement> GetEnumerator() => _elements.ToList().GetEnumerator();
+        public IEnumerator<ItemRosterElement> GetEnumerator() => _elements.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.CompilerServices;
 using RestoreLordTroops.Example;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.Actions;
@@ -28,9 +27,6 @@ namespace RestoreLordTroops.Tests
         static Mod()
         {
             Module = Host.LoadModule(AppContext.BaseDirectory);
-            // The party-size rate is fixed when its class is first used: here, at the default tier 0.
-            RuntimeHelpers.RunClassConstructor(Module.GetType().Assembly
-                .GetType("RestoreLordTroops.patches.MainPartySizesModelPath").TypeHandle);
         }
 
         // A game folder with the given rc_items.xml (none when null), the tier set in the menu, and a

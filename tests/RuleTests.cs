@@ -106,7 +106,7 @@ namespace RestoreLordTroops.Tests
             Assert.Equal(100, world.LordParty.Party.PartySizeLimit);
             world = Mod.Start(3);
             RestoreLordSettings.KillCount["main_hero"] = 120;
-            Assert.Equal(102, world.LordParty.Party.PartySizeLimit);
+            Assert.Equal(124, world.LordParty.Party.PartySizeLimit);
             Assert.Equal(100, world.PlayerParty.Party.PartySizeLimit);
         }
 

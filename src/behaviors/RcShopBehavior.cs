@@ -75,8 +75,8 @@ namespace RestoreLordTroops.behaviors
             }
 
             // Matching items move from the town's market into the shop roster each time the menu
-            // opens, so the market loses them.
-            foreach (ItemRosterElement element in settleRoster)
+            // opens, so the market loses them; a copy is enumerated, as the market changes in the loop.
+            foreach (ItemRosterElement element in new List<ItemRosterElement>(settleRoster))
             {
                 string itemId = element.EquipmentElement.Item.StringId;
                 if (XmlHelper.ItemIdList.Contains(itemId))

@@ -11,10 +11,9 @@ namespace RestoreLordTroops.patches
     internal class MainPartySizesModelPath
     {
         /// <summary>
-        /// Static initializer: the divisor is fixed from the difficulty selected when the class is
-        /// first touched, later changes are not seen.
+        /// The divisor of the difficulty selected now, read on each call.
         /// </summary>
-        private static int KillRate = RestoreLordTroopsBehavior.PartyLimitRate[RestoreLordTroopsBehavior.DifferentIndex];
+        private static int KillRate => RestoreLordTroopsBehavior.PartyLimitRate[RestoreLordTroopsBehavior.DifferentIndex];
 
         public static void Postfix(PartyBase party, bool includeDescriptions, ref ExplainedNumber __result)
         {
