@@ -29,7 +29,7 @@ namespace RestoreLordTroops.Tests
             Mod.Start(3);
             var property = FluentGlobalSettings.Registered["RestoreLordTroops"].Definition.Groups[0].Properties[0];
             Assert.Equal(5, ((Dropdown<string>) property.Ref.Value).Count);
-            Assert.Equal(3, RestoreLordTroopsBehavior.DifferentIndex);
+            Assert.Equal(3, RestoreLordTroopsBehavior.DifficultyIndex);
         }
 
         [Fact]

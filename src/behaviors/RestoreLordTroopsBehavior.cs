@@ -23,13 +23,13 @@ namespace RestoreLordTroops.behaviors
         /// Indexed by difficulty: armies refill to this share of their size limit, from 20% up to
         /// full.
         /// </summary>
-        private static readonly float[] DifferentRate = {0.2f, 0.4f, 0.6f, 0.8f, 1.0f};
+        private static readonly float[] DifficultyRate = {0.2f, 0.4f, 0.6f, 0.8f, 1.0f};
         /// <summary>
         /// Kills needed per extra party slot at each difficulty; lower means faster growth.
         /// </summary>
         public static readonly int[] PartyLimitRate = {50, 30, 15, 5, 2};
 
-        public static int DifferentIndex => 
+        public static int DifficultyIndex => 
             RestoreLordSettings.DifficultyChoose.SelectedIndex;
         
         public override void RegisterEvents()
@@ -75,7 +75,7 @@ namespace RestoreLordTroops.behaviors
         {
             // Negative when the party is already above the target, which the caller treats as
             // nothing to add.
-            return (int)(party.Party.PartySizeLimit * DifferentRate[DifferentIndex]) -
+            return (int)(party.Party.PartySizeLimit * DifficultyRate[DifficultyIndex]) -
                    party.Party.NumberOfAllMembers;
         }
         private void DistributeTroopsAmongStacks(MobileParty party, int troopsToAdd)
@@ -91,7 +91,7 @@ namespace RestoreLordTroops.behaviors
 
             foreach (var stack in templateStacks)
             {
-                int amountToAdd = Math.Min(remainingTroops, troopsPerStack + random.Next(-2, DifferentIndex + 2));
+                int amountToAdd = Math.Min(remainingTroops, troopsPerStack + random.Next(-2, DifficultyIndex + 2));
                 if (amountToAdd > 0)
                 {
                     party.Party.AddElementToMemberRoster(stack.Character, amountToAdd, false);
@@ -112,7 +112,7 @@ namespace RestoreLordTroops.behaviors
             if (party.Owner == Hero.MainHero)
                 return false;
             
-            if (ShouldApplyMostDifferent() && !IsEnemy(party))
+            if (ShouldApplyMostDifficult() && !IsEnemy(party))
                 return false;
             
             var hero = party.Owner;
@@ -131,8 +131,8 @@ namespace RestoreLordTroops.behaviors
             return true;
         }
 
-        public static bool ShouldApplyMostDifferent() => 
-            DifferentIndex >= DifferentRate.Length - 2;
+        public static bool ShouldApplyMostDifficult() => 
+            DifficultyIndex >= DifficultyRate.Length - 2;
         
         public static bool IsEnemy(MobileParty party)
         {

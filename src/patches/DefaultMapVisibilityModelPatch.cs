@@ -13,7 +13,7 @@ namespace RestoreLordTroops.patches
     {
         public static void Postfix(PartyBase party, CharacterObject character, DamageTypes damageType, bool canDamageKillEvenIfBlunt, PartyBase enemyParty, ref float __result)
         {
-            if (party?.Owner == null || !RestoreLordTroopsBehavior.ShouldApplyMostDifferent())
+            if (party?.Owner == null || !RestoreLordTroopsBehavior.ShouldApplyMostDifficult())
                 return;
 
             // Heroes leave through here with the penalty multiplied by zero, so their chance is
@@ -28,7 +28,7 @@ namespace RestoreLordTroops.patches
 
             // Regular troops' survival chance is divided by index plus one; at the hardest index 4
             // a 0.5 chance becomes 0.1.
-            __result /= RestoreLordTroopsBehavior.DifferentIndex + 1;
+            __result /= RestoreLordTroopsBehavior.DifficultyIndex + 1;
         }
     }
 }

@@ -23,7 +23,7 @@ namespace RestoreLordTroops.patches
             // A null character or hero passes a null key, which GetValue turns into zero, so the
             // patch does nothing.
             var killCount = RestoreLordSettings.KilledCount.GetValue(character?.HeroObject?.StringId);
-            if (killCount > 0 && RestoreLordTroopsBehavior.ShouldApplyMostDifferent() && ShouldApplyHealthIncrease(character, killCount))
+            if (killCount > 0 && RestoreLordTroopsBehavior.ShouldApplyMostDifficult() && ShouldApplyHealthIncrease(character, killCount))
             {
                 float originalHealth = __result.ResultNumber;
                 // The added amount is zero, so this only appends a labelled line to the

@@ -13,7 +13,7 @@ namespace RestoreLordTroops.patches
         /// <summary>
         /// The divisor of the difficulty selected now, read on each call.
         /// </summary>
-        private static int KillRate => RestoreLordTroopsBehavior.PartyLimitRate[RestoreLordTroopsBehavior.DifferentIndex];
+        private static int KillRate => RestoreLordTroopsBehavior.PartyLimitRate[RestoreLordTroopsBehavior.DifficultyIndex];
 
         public static void Postfix(PartyBase party, bool includeDescriptions, ref ExplainedNumber __result)
         {
@@ -22,7 +22,7 @@ namespace RestoreLordTroops.patches
 
             // On the two hardest settings the bonus goes only to parties hostile to the player; on
             // easier settings every clan-owned party gets it.
-            if (RestoreLordTroopsBehavior.ShouldApplyMostDifferent() && !RestoreLordTroopsBehavior.IsEnemy(party.MobileParty))
+            if (RestoreLordTroopsBehavior.ShouldApplyMostDifficult() && !RestoreLordTroopsBehavior.IsEnemy(party.MobileParty))
                 return;
 
             // Kills are stored under the player's id, so all qualifying parties share one bonus;

@@ -88,7 +88,7 @@ namespace RestoreLordTroops.patches
             }
             // The final chance is doubled then divided by difficulty index plus one, so the
             // hardest setting gives 0.4 times the computed rate.
-            if (MBRandom.RandomFloat < explainedNumber.ResultNumber * 2 / (RestoreLordTroopsBehavior.DifferentIndex + 1))
+            if (MBRandom.RandomFloat < explainedNumber.ResultNumber * 2 / (RestoreLordTroopsBehavior.DifficultyIndex + 1))
                 EndCaptivityAction.ApplyByEscape(hero);
         }
     }
