@@ -12,7 +12,7 @@ using Helpers;
 using RestoreLordTroops.mcm;
 using TaleWorlds.CampaignSystem.CharacterDevelopment;
 using TaleWorlds.Localization;
-using static RestoreLordTroops.patches.PrisonPath;
+using static RestoreLordTroops.patches.PrisonPatch;
 
 namespace RestoreLordTroops.behaviors
 {

@@ -13,7 +13,7 @@ using TaleWorlds.Localization;
 
 namespace RestoreLordTroops.patches
 {
-    public class PrisonPath
+    public class PrisonPatch
     {
         [HarmonyPatch(typeof(PrisonerReleaseCampaignBehavior), "DailyHeroTick")]
         public class SkipDailyHeroTick

@@ -9,7 +9,7 @@ using TaleWorlds.Core;
 namespace RestoreLordTroops.patches
 {
     [HarmonyPatch(typeof(DefaultPartyHealingModel), "GetSurvivalChance")]
-    public static class DefaultMapVisibilityModelPatch
+    public static class SurvivalChancePatch
     {
         public static void Postfix(PartyBase party, CharacterObject character, DamageTypes damageType, bool canDamageKillEvenIfBlunt, PartyBase enemyParty, ref float __result)
         {

@@ -8,7 +8,7 @@ using TaleWorlds.CampaignSystem.Party;
 namespace RestoreLordTroops.patches
 {
     [HarmonyPatch(typeof(DefaultPartySizeLimitModel), "GetPartyMemberSizeLimit")]
-    internal class MainPartySizesModelPath
+    internal class PartySizeLimitPatch
     {
         /// <summary>
         /// The divisor of the difficulty selected now, read on each call.
