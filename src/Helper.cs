@@ -67,22 +67,19 @@ namespace RestoreLordTroops
         /// </summary>
         public static int GetValue(this Dictionary<string, int> dictionary, string key)
         {
-            int num = 0;
             if (key == null)
-                return num;
-            dictionary.TryGetValue(key, out num);
-            return num;
+                return 0;
+            dictionary.TryGetValue(key, out int value);
+            return value;
         }
         
         public static bool IsPlayerClanCompanion(Agent agent)
         {
             // The hero check runs before the lookup so ordinary troops return false without
             // touching the hero object.
-            var flag = agent != null && agent.Character != null && agent.IsHero;
-            if (!flag)
+            if (agent == null || agent.Character == null || !agent.IsHero)
                 return false;
-            Hero agent1 = GetHero(agent);
-            return IsPlayerClanCompanion(agent1);
+            return IsPlayerClanCompanion(GetHero(agent));
         }
     }
 }

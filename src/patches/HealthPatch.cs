@@ -25,7 +25,6 @@ namespace RestoreLordTroops.patches
             var killCount = RestoreLordSettings.KilledCount.GetValue(character?.HeroObject?.StringId);
             if (killCount > 0 && RestoreLordTroopsBehavior.ShouldApplyMostDifficult() && ShouldApplyHealthIncrease(character, killCount))
             {
-                float originalHealth = __result.ResultNumber;
                 // The added amount is zero, so this only appends a labelled line to the
                 // explanation and leaves hit points unchanged.
                 __result.Add(0f, new TextObject("战败惩罚"));
