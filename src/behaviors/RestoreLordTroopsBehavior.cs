@@ -138,15 +138,15 @@ namespace RestoreLordTroops.behaviors
         {
             // 检验是否是敌人的方法
             // 玩家氏族
-            var clan1 = Clan.PlayerClan;
+            var playerClan = Clan.PlayerClan;
             // 被判断阵营
-            var clan2 = party.Owner.Clan;
+            var partyClan = party.Owner.Clan;
             // War is checked at clan and kingdom level in every pairing, so any of the four counts
             // as hostile.
-            return clan1 != null && clan2 != null && (clan2.IsAtWarWith(clan1) ||
-                                                      clan1.Kingdom?.IsAtWarWith(clan2) == true ||
-                                                      clan1.IsAtWarWith(clan2.Kingdom) ||
-                                                      clan1.Kingdom?.IsAtWarWith(clan2.Kingdom) == true);
+            return playerClan != null && partyClan != null && (partyClan.IsAtWarWith(playerClan) ||
+                                                               playerClan.Kingdom?.IsAtWarWith(partyClan) == true ||
+                                                               playerClan.IsAtWarWith(partyClan.Kingdom) ||
+                                                               playerClan.Kingdom?.IsAtWarWith(partyClan.Kingdom) == true);
         }
         
         private void OnHeroReleased(Hero hero, PartyBase party, IFaction capturerFaction, EndCaptivityDetail detail)

@@ -37,8 +37,8 @@ namespace RestoreLordTroops.mcm
             var settingsBuilder = MCM.Abstractions.FluentBuilder.BaseSettingsBuilder.Create(new TaleWorlds.Localization.TextObject("RestoreLordTroops").ToString(), "重生地狱模式")?.SetFormat("xml").SetFolderName("重生地狱模式").SetSubFolder("重生地狱模式");
             // The setter swaps in the dropdown the menu hands back, so the static DifficultyChoose
             // always holds the player's current choice.
-            settingsBuilder.CreateGroup("难度选择", groupBuilder => groupBuilder.AddDropdown("test_dropdown", "难度", 0, new ProxyRef<Dropdown<string>>(() => DifficultyChoose, o => DifficultyChoose = o), integerBuilder =>
-            integerBuilder.SetHintText("我不建议你选择比冒险家更高的难度，你还是选最简单的模式吧")
+            settingsBuilder.CreateGroup("难度选择", groupBuilder => groupBuilder.AddDropdown("test_dropdown", "难度", 0, new ProxyRef<Dropdown<string>>(() => DifficultyChoose, o => DifficultyChoose = o), dropdownBuilder =>
+            dropdownBuilder.SetHintText("我不建议你选择比冒险家更高的难度，你还是选最简单的模式吧")
             .SetOrder(0)));
 
             // The settings must be built and registered before the menu can show them.

@@ -31,12 +31,12 @@ namespace RestoreLordTroops.patches
         {
             // Free heroes, the player and prisoners without a holding party never roll for escape.
             if (!hero.IsPrisoner || hero.PartyBelongedToAsPrisoner == null || hero == Hero.MainHero) return;
-            float num = 0.04f;
+            float escapeChance = 0.04f;
             // In a party on the map the base rate grows as healthy guards shrink: 81 guards give
             // 0.04 times (5 - 3) = 0.08, one guard gives 0.16.
             if (hero.PartyBelongedToAsPrisoner.IsMobile &&
                 hero.PartyBelongedToAsPrisoner.MobileParty.CurrentSettlement == null)
-                num *= 5f - MathF.Pow(MathF.Min(81, hero.PartyBelongedToAsPrisoner.NumberOfHealthyMembers), 0.25f);
+                escapeChance *= 5f - MathF.Pow(MathF.Min(81, hero.PartyBelongedToAsPrisoner.NumberOfHealthyMembers), 0.25f);
             // Rate is halved unless the prisoner sits with the player's party or in a place the
             // player's clan owns.
             if (hero.PartyBelongedToAsPrisoner != PartyBase.MainParty &&
@@ -45,8 +45,8 @@ namespace RestoreLordTroops.patches
                  (!hero.PartyBelongedToAsPrisoner.IsMobile ||
                   hero.PartyBelongedToAsPrisoner.MobileParty.CurrentSettlement == null ||
                   hero.PartyBelongedToAsPrisoner.MobileParty.CurrentSettlement.OwnerClan != Clan.PlayerClan)))
-                num *= 0.5f;
-            ExplainedNumber explainedNumber = new ExplainedNumber(num);
+                escapeChance *= 0.5f;
+            ExplainedNumber explainedNumber = new ExplainedNumber(escapeChance);
             // Governor perks only apply in a town or castle that has a governor.
             if (hero.PartyBelongedToAsPrisoner.IsSettlement && hero.PartyBelongedToAsPrisoner.Settlement.Town != null &&
                 hero.PartyBelongedToAsPrisoner.Settlement.Town.Governor != null)
